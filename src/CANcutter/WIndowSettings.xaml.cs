@@ -117,10 +117,9 @@ namespace CANcutter
         {
             foreach (XElement element in clsSettings.xdoc.Element("Table").Elements("Element_CAN"))
             {
-                // comboBox.Text is the selected item's content, such as "CAN1", and must match the
-                // CAN element text exactly; a channel with no matching Element_CAN is skipped and
-                // nothing is saved for it.
-                if (element.Element("CAN").Value == comboBox.Text)
+                // comboBox.Text is the selected item's content, such as "CAN1", which names the
+                // Element_CAN whose CAN text is "1".
+                if ("CAN" + element.Element("CAN").Value == comboBox.Text)
                 {
                     // bool? ToString gives "True" or "False", and the settings loader must read
                     // back that same form.
@@ -214,8 +213,9 @@ namespace CANcutter
             foreach (XElement element in clsSettings.xdoc.Element("Table").Elements("Element_CAN"))
             {
                 // The checkbox Tag, not its Content, is the key matched against the CAN element,
-                // so a renamed checkbox label does not change which channel is written.
-                if (element.Element("CAN").Value == chbCutCAN.Tag.ToString())
+                // so a renamed checkbox label does not change which channel is written. Tag
+                // "CAN1" names the Element_CAN whose CAN text is "1".
+                if ("CAN" + element.Element("CAN").Value == chbCutCAN.Tag.ToString())
                 {
                     element.Element("Cut").Value = chbCutCAN.IsChecked.ToString();
                 }

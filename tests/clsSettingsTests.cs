@@ -1,0 +1,38 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace CANcutter.Tests
+{
+    public class clsSettingsTests : SettingsFolder
+    {
+        [Fact]
+        public void A_missing_file_is_written_with_the_defaults()
+        {
+            clsSettings clsSettings = new clsSettings();
+
+            Assert.True(File.Exists("CCSettings.xml"));
+            Assert.Equal(0x2FCD0, clsSettings.IDTimeMess);
+        }
+
+        [Fact]
+        public void A_channel_named_as_in_the_window_is_saved_and_read_back()
+        {
+            clsSettings clsSettings = new clsSettings();
+            // As the settings window finds the channel for the item or Tag "CAN3".
+            XElement element = clsSettings.xdoc.Element("Table").Elements("Element_CAN").Single(e => "CAN" + e.Element("CAN").Value == "CAN3");
+            element.Element("LShift-3").Value = true.ToString();
+            element.Element("Cut").Value = false.ToString();
+            clsSettings.SaveSettings();
+
+            bool[] LShift3 = { true, false, true, false, false, false, false, false };
+            bool[] Cut = { true, true, false, true, true, true, true, true };
+            Assert.Equal(LShift3, clsSettings.LShift3);
+            Assert.Equal(Cut, clsSettings.Cut);
+            clsSettings reloaded = new clsSettings();
+            Assert.Equal(LShift3, reloaded.LShift3);
+            Assert.Equal(Cut, reloaded.Cut);
+        }
+    }
+}
