@@ -477,7 +477,10 @@ namespace CANcutter
                     backgroundWorker1.ReportProgress((int)((float)(mbr.BaseStream.Position - offs) / (float)(offe - offs) * 10000f));
                     position = mbr.BaseStream.Position;
                     if (mbr.BaseStream.Position + chunk > offe)
+                    {
                         chunk = offe - mbr.BaseStream.Position;
+                        Array.Resize(ref buffer, Convert.ToInt32(chunk));
+                    }
                     mbr.BaseStream.Read(buffer, 0, Convert.ToInt32(chunk));
                     writer.Write(this.clsCANFile.ByteToStr(buffer));
                     mbr.BaseStream.Position = position + chunk;

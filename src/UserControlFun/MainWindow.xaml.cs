@@ -770,6 +770,7 @@ namespace UserControlFun
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
                         arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
                     mbr.BaseStream.Read(arrtmp1, 0, Convert.ToInt32(arrtmp1length));
@@ -950,6 +951,7 @@ namespace UserControlFun
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
                         arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
                     mbr.BaseStream.Read(arrtmp1, 0, Convert.ToInt32(arrtmp1length));
@@ -1108,6 +1110,7 @@ namespace UserControlFun
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
                         arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
                     mbr.BaseStream.Read(arrtmp1, 0, Convert.ToInt32(arrtmp1length));
