@@ -392,9 +392,9 @@ namespace CANcutter
                 try
                 {
                     long end = offs + blocksize * 16L;
-                    // Append mode adds to any existing file of the same name. Bytes go through
-                    // BaseStream, so no text encoding is applied.
-                    StreamWriter writer = new StreamWriter(fileName, true);
+                    // The file is written anew, replacing any earlier cut of the same interval.
+                    // Bytes go through BaseStream, so no text encoding is applied.
+                    StreamWriter writer = new StreamWriter(fileName, false);
                     mbr.BaseStream.Position = offs;
                     while (mbr.BaseStream.Position < end)
                     {
