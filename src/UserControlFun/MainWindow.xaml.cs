@@ -936,10 +936,11 @@ namespace UserControlFun
                 mbr = new System.IO.BinaryReader(System.IO.File.Open(CANfilename, System.IO.FileMode.Open));
                 StreamWriter sw = new System.IO.StreamWriter(tmpfilename, true);
                 // These lines reserve space at the start of the file. The final lines are written
-                // over them at position 0, so their lengths must not shrink.
-                sw.Write("CRC OK  - 000000000 (00.00%)\n");
-                sw.Write("CRC BAD - 000000000 (00.00%)\n");
-                sw.Write("DLC > 8 - 000000000 (00.0000%)\n");
+                // over them at position 0, so each must have exactly its placeholder's length: the
+                // percentages get three integer digits, enough for 100.
+                sw.Write("CRC OK  - 000000000 (000.00%)\n");
+                sw.Write("CRC BAD - 000000000 (000.00%)\n");
+                sw.Write("DLC > 8 - 000000000 (000.0000%)\n");
 
                 clsCANFile.Init();
 
@@ -966,14 +967,14 @@ namespace UserControlFun
                 sw.BaseStream.Position = 0;
                 if (CRC8_counter[1] == 0)
                 {
-                    sw.Write("CRC OK  - " + CRC8_counter[0].ToString("D9") + " (100,0%)\n");
+                    sw.Write("CRC OK  - " + CRC8_counter[0].ToString("D9") + " (100,00%)\n");
                 }
                 else
                 {
-                    sw.Write("CRC OK  - " + CRC8_counter[0].ToString("D9") + " (" + ((double)CRC8_counter[0] / ((double)CRC8_counter[0] + (double)CRC8_counter[1]) * 100).ToString("00.00") + "%)\n");
+                    sw.Write("CRC OK  - " + CRC8_counter[0].ToString("D9") + " (" + ((double)CRC8_counter[0] / ((double)CRC8_counter[0] + (double)CRC8_counter[1]) * 100).ToString("000.00") + "%)\n");
                 }
-                sw.Write("CRC BAD - " + CRC8_counter[1].ToString("D9") + " (" + ((double)CRC8_counter[1] / ((double)CRC8_counter[0] + (double)CRC8_counter[1]) * 100).ToString("00.00") + "%)\n");
-                sw.Write("DLC > 8 - " + DLCerr_counter.ToString("D9") + " (" + ((double)DLCerr_counter / (double)CRC8_counter[0] * 100).ToString("00.0000") + "%)\n");
+                sw.Write("CRC BAD - " + CRC8_counter[1].ToString("D9") + " (" + ((double)CRC8_counter[1] / ((double)CRC8_counter[0] + (double)CRC8_counter[1]) * 100).ToString("000.00") + "%)\n");
+                sw.Write("DLC > 8 - " + DLCerr_counter.ToString("D9") + " (" + ((double)DLCerr_counter / (double)CRC8_counter[0] * 100).ToString("000.0000") + "%)\n");
                 mbr.Close();
                 sw.Close();
             }
