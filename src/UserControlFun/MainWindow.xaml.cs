@@ -834,7 +834,7 @@ namespace UserControlFun
                     {
                         if (comboBox.SelectedIndex == 0)
                         {
-                            newfilename = CANfilename.Remove(CANfilename.Length - 4, 4) + "_" + datetmps.ToShortDateString() + "." + datetmps.ToLongTimeString().Replace(':', '.') + "-" + datetmpe.ToShortDateString() + "." + datetmpe.ToLongTimeString().Replace(':', '.') + ".CAN";
+                            newfilename = CANfilename.Remove(CANfilename.Length - 4, 4) + "_" + datetmps.ToShortDateString().Replace('/', '.') + "." + datetmps.ToLongTimeString().Replace(':', '.') + "-" + datetmpe.ToShortDateString().Replace('/', '.') + "." + datetmpe.ToLongTimeString().Replace(':', '.') + ".CAN";
                         }
                         else
                         {
