@@ -558,102 +558,59 @@ namespace UserControlFun
         private long BinarySearch(DateTime searchedValue, long left, long right, bool flag)//бинарный поиск по дате
         {
             int newindex = 0;
+            long offset = -1;
+            DateTime founddate = new DateTime();
             mbr.Close(); //закрываем файл для прочтения для дальнейшей работе с mpage (arrtmp)
-            Array.Resize<byte>(ref arrtmp, mpage); //изменяю размер massive arrtmp до размера mpage (для дальнейшей быстрой работы)
             mbr = new System.IO.BinaryReader(System.IO.File.Open(CANfilename, System.IO.FileMode.Open)); //открываем файл, чтобы работать с блоками                       
 
             while (left <= right)
             {
-                // Counts how many times the search had to step back a block because the block at
-                // mid held no timestamp at or after the target.
-                long indexgateprev = 0; //сколько раз бинарный поиск дотягивался до начала в пределах определенного блока, 0-ой означает константный размер блока (mpage)
-                datetmp = new DateTime();
                 long mid = (left + right) / 2;
 
-                // A default DateTime means searchoffsetfromdate has not yet parsed any usable
-                // timestamp. The loop keeps moving mid one block earlier until a block yields one.
-                while (datetmp == new DateTime()) //ПЫТАЕМСЯ НАЙТИ НАШУ ДАТУ В БЛОКЕ (пока);
-                {
-                    // Block number times mpage gives the byte offset. For example, block 3 with
-                    // mpage 0x80000 starts at 0x180000.
-                    mbr.BaseStream.Position = (mid) * mpage; //выставляем позицию начала блока, для дальнейшего чтения
-                    mbr.BaseStream.Read(arrtmp, 0, mpage); //читаем результат в блок
-                    newindex = searchoffsetfromdate(searchedValue);
+                // Block number times mpage gives the byte offset. For example, block 3 with
+                // mpage 0x80000 starts at 0x180000. The last, partial block is searched only in
+                // the bytes read from it.
+                Array.Resize<byte>(ref arrtmp, mpage);
+                mbr.BaseStream.Position = (mid) * mpage; //выставляем позицию начала блока, для дальнейшего чтения
+                Array.Resize<byte>(ref arrtmp, mbr.BaseStream.Read(arrtmp, 0, mpage)); //читаем результат в блок
+                newindex = searchoffsetfromdate(searchedValue);
 
-                    if (newindex == -1) //если не нашли в определенном блоке, возвращаемся в прошлый бинарный поиск и отнимаем его середину 
-                    {
-                        mid--;
-                        newindex = 0;
-                        indexgateprev++;
-                    }
+                if (newindex == -1) //no record at or after the time in this block: it lies to the right
+                {
+                    left = mid + 1;
                 }
-                // The search stops when the window has shrunk to one or two blocks after a
-                // step-back, or when right is zero. The returned offset is then the nearest record
-                // found rather than an exact match.
-                if (((right - left <= 1) && indexgateprev >= 1) || right == 0)
+                else //this block holds one: the first lies here or to the left
                 {
-                    if (datetmp != searchedValue)
-                    {
-                        if (flag == true)
-                        {
-                            datetmps = datetmp;
-                            slider.LowerValue = datetmps.ToBinary();
-                        }
-                        else
-                        {
-                            datetmpe = datetmp;
-                            slider.UpperValue = datetmpe.ToBinary();
-                        }
-                    }
-
                     // The absolute offset is the block start plus the record index inside the
                     // block.
-                    return ((mid * mpage) + newindex);
-                }
-                else
-                {
-                    if (searchedValue == datetmp) //если нашлось
-                    {
-                        mbr.Close(); //закрываем FileStream
-                        return ((mid * mpage) + newindex);
-                    }
-                    if (searchedValue < datetmp) //если меньше, продолжаем искать левее
-                    {
-                        if (mid >= right)
-                        {
-                            // When mid has already reached right, halving the window guarantees
-                            // that right shrinks, so the outer loop keeps making progress.
-                            right = (left + right) / 2;
-                        }
-                        else
-                        {
-                            right = mid - 1;
-                        }
-                    }
-                    else
-                    {
-                        if (mid <= left)
-                        {
-                            // When mid has not moved past left, halving guarantees that left
-                            // changes. Otherwise left = mid+1 is used.
-                            left = (left + right) / 2;
-                        }
-                        else
-                        {
-                            left = mid + 1; // если искомая реально правее, сдвигаем рамку
-                        }
-                    }
+                    offset = (mid * mpage) + newindex;
+                    founddate = datetmp;
+                    right = mid - 1;
                 }
             }
             mbr.Close(); //закрываем файл
-            return -1; //если не нашли, то -1
+
+            if (offset != -1 && founddate != searchedValue)
+            {
+                if (flag == true)
+                {
+                    datetmps = founddate;
+                    slider.LowerValue = datetmps.ToBinary();
+                }
+                else
+                {
+                    datetmpe = founddate;
+                    slider.UpperValue = datetmpe.ToBinary();
+                }
+            }
+            return offset; //если не нашли, то -1
         }
 
         /// <summary>
         /// Scans arrtmp record by record and returns the in-block offset of the first valid
         /// timestamp record whose time is at or after searchedate. It returns -1 if there is none.
-        /// datetmp is left holding the last timestamp parsed, which BinarySearch uses to decide
-        /// which way to go.
+        /// datetmp is left holding the last timestamp parsed, which on a match is the time that
+        /// BinarySearch reports.
         /// </summary>
         private int searchoffsetfromdate(DateTime searchedate)
         {
