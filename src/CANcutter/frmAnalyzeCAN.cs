@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;
 using System.IO;
@@ -24,6 +25,7 @@ namespace CANcutter
         private long blocksize;
         private long messcount;
         private DateTime logStartDate;
+        private Dictionary<uint, DataGridViewRow> idRows = new Dictionary<uint, DataGridViewRow>();
 
         public string CANfilename = "";
         private int mpage = 262144;
@@ -130,6 +132,21 @@ namespace CANcutter
                 else
                     id &= 0x1FFFFFFFu;
 
+                // Every frame is counted under its id in a row kept aside until the scan ends. A
+                // record with DLC over 8 carries Unix time in its ID word, not an id.
+                if (dlc <= 8)
+                {
+                    DataGridViewRow idRow;
+                    if (!idRows.TryGetValue(id, out idRow))
+                    {
+                        idRow = new DataGridViewRow();
+                        idRow.CreateCells(dataGridView1, id.ToString("X"), 0, null, null, "", null, 0, 0);
+                        idRows.Add(id, idRow);
+                    }
+                    idRow.Cells[1].Value = (int)idRow.Cells[1].Value + 1;
+                    idRow.Cells[7].Value = (int)idRow.Cells[7].Value + 1;
+                }
+
                 // The clock message is matched on the low 16 bits of the ID word against the
                 // setting shifted right by 3. It must also have DLC 8 and the Tx bit set.
                 if (shortId == idtimemess && dlc == 8 && direction == "Tx")
@@ -153,6 +170,9 @@ namespace CANcutter
                     {
                         // Invalid field combinations make the DateTime constructor throw. The
                         // empty catch then drops that record without touching the period state.
+                        // The second that ends here is judged first, with its own date.
+                        foreach (DataGridViewRow idRow in idRows.Values)
+                            comparemesinsec(idRow);
                         date = new DateTime(2000 + year, month, day, hour, minute, second);
                         if (count == 0)
                         {
@@ -275,6 +295,11 @@ namespace CANcutter
                 // 0 check instead of throwing.
                 dataGridView1.Rows[row + 1].Cells[2].Value = "";
                 dataGridView1.Rows[row + 1].Cells[4].Value = "";
+                this.Invoke(new Action(() =>
+                {
+                    foreach (DataGridViewRow idRow in idRows.Values)
+                        dataGridView1.Rows.Add(idRow);
+                }));
                 mbr.Close();
                 foreach (DataGridViewRow gridRow in dataGridView1.Rows)
                 {
