@@ -78,6 +78,7 @@ namespace CANcutter
                 uint num = BitConverter.ToUInt32(arr, i);
                 uint id = BitConverter.ToUInt32(arr, i + 4);
                 bool extended = (id >> 31 & 1) != 0;
+                string direction = (id >> 29 & 1) == 1 ? "Tx" : "Rx";
                 int ObjID = (int)((num >> 16) & 3) + 1;
                 if (extended && (num >> 15 & 1) == 1)
                 {
@@ -94,7 +95,7 @@ namespace CANcutter
                 }
 
                 mystr.AppendFormat("{0,11} {1}  {2,-15} {3}   d {4}", Math.Max(sec - 1, 0).ToString("0.000000", CultureInfo.InvariantCulture), ObjID,
-                    id.ToString("X") + (extended ? "x" : ""), (BitConverter.ToUInt32(arr, i + 4) >> 29 & 1) == 1 ? "Tx" : "Rx", mdlc);
+                    id.ToString("X") + (extended ? "x" : ""), direction, mdlc);
                 for (int j = 0; j < mdlc; j++)
                 {
                     mystr.Append(" " + arr[i + 8 + j].ToString("X2"));
