@@ -17,6 +17,19 @@ namespace CANcutter.Tests
         }
 
         [Fact]
+        public void An_emptied_ID_box_is_saved_and_keeps_the_clock_ID()
+        {
+            clsSettings clsSettings = new clsSettings();
+            // As the settings window saves the ID box on KeyUp once it is cleared.
+            foreach (XElement element in clsSettings.xdoc.Element("Table").Elements("Element_CAN"))
+                element.Element("ID_TimeMess").Value = "";
+            clsSettings.SaveSettings();
+
+            Assert.Equal(0x2FCD0, clsSettings.IDTimeMess);
+            Assert.Equal(0x2FCD0, new clsSettings().IDTimeMess);
+        }
+
+        [Fact]
         public void A_channel_named_as_in_the_window_is_saved_and_read_back()
         {
             clsSettings clsSettings = new clsSettings();

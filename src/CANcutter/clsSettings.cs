@@ -11,8 +11,8 @@ namespace CANcutter
         public XDocument xdoc;
         public string[] CANstr = new string[] { "1", "2", "3", "4", "5", "6", "7", "8" };
         public int[] CAN = new int[] { 1, 2, 3, 4, 5, 6, 7, 8 };
-        public bool[] LShift3 = new bool[] { false, true, false, false, false, false, false, false };
-        public int IDTimeMess = 24474;
+        public bool[] LShift3 = new bool[] { true, false, false, false, false, false, false, false };
+        public int IDTimeMess = 0x2FCD0;
         public bool[] Cut = new bool[] { true, true, true, true, true, true, true, true };
         /// <summary>
         /// A relative path, resolved against the current working directory.
@@ -107,8 +107,12 @@ namespace CANcutter
                         Cut[i] = bool.Parse(element.Element("Cut").Value);
                         // Every matching element overwrites this single value, so the last
                         // matching channel's ID wins. Parsed as hex without a prefix, e.g. "1A"
-                        // gives 26.
-                        IDTimeMess = int.Parse(element.Element("ID_TimeMess").Value, System.Globalization.NumberStyles.HexNumber);
+                        // gives 26; text that is not hex, such as an emptied box, keeps the value.
+                        int id;
+                        if (int.TryParse(element.Element("ID_TimeMess").Value, System.Globalization.NumberStyles.HexNumber, null, out id))
+                        {
+                            IDTimeMess = id;
+                        }
                     }
                     i++;
                 }

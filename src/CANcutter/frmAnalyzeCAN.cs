@@ -196,30 +196,33 @@ namespace CANcutter
                             }
                             else
                             {
-                                dataGridView1.Rows[0].Cells[2].Value = date.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
-                                dataGridView1.Rows[0].Cells[4].Value = (mbr.BaseStream.Position + i - arrtmp.Length).ToString("X");
+                                this.Invoke(new Action(() =>
+                                {
+                                    dataGridView1.Rows[0].Cells[2].Value = date.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
+                                    dataGridView1.Rows[0].Cells[4].Value = (mbr.BaseStream.Position + i - arrtmp.Length).ToString("X");
+                                }));
                             }
                         }
                         else
                         {
-                            // A period continues only when the Second field steps by +1, by -59 at
-                            // a minute wrap (59 to 0), or the timestamp repeats. Any other step
-                            // closes the current row and starts a new one.
-                            if (date.Second - prevdate.Second != -59 && date.Second - prevdate.Second != 1 && !(date == prevdate))
+                            // A period continues only when the time steps by one second, or the
+                            // timestamp repeats. Any other step closes the current row and starts a
+                            // new one.
+                            if (date.Subtract(prevdate).TotalSeconds != 1d && !(date == prevdate))
                             {
-                                dataGridView1.Rows[row].Cells[3].Value = prevdate.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
-                                dataGridView1.Rows[row].Cells[5].Value = prevoffset.ToString("X");
-                                TimeSpan length = prevdate.Subtract(periodStartDate);
-                                // A period with a single clock message has zero length, so its
-                                // length cell is left empty.
-                                if (length.TotalSeconds > 0d)
-                                    dataGridView1.Rows[row].Cells["colPeriodLength"].Value = length.ToString();
-                                row++;
-                                periodStartDate = date;
-                                dataGridView1.Rows[row].Cells[2].Value = date.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
-                                dataGridView1.Rows[row].Cells[4].Value = (mbr.BaseStream.Position + i - arrtmp.Length).ToString("X");
                                 this.Invoke(new Action(() =>
                                 {
+                                    dataGridView1.Rows[row].Cells[3].Value = prevdate.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
+                                    dataGridView1.Rows[row].Cells[5].Value = prevoffset.ToString("X");
+                                    TimeSpan length = prevdate.Subtract(periodStartDate);
+                                    // A period with a single clock message has zero length, so its
+                                    // length cell is left empty.
+                                    if (length.TotalSeconds > 0d)
+                                        dataGridView1.Rows[row].Cells["colPeriodLength"].Value = length.ToString();
+                                    row++;
+                                    periodStartDate = date;
+                                    dataGridView1.Rows[row].Cells[2].Value = date.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
+                                    dataGridView1.Rows[row].Cells[4].Value = (mbr.BaseStream.Position + i - arrtmp.Length).ToString("X");
                                     // Each new period also appends a row with the same start. This
                                     // leaves one surplus row after the last period, which
                                     // startread blanks at the end.
@@ -286,25 +289,28 @@ namespace CANcutter
                     callbackindexing();
                     arrtmp = mbr.ReadBytes(mpage);
                 }
-                dataGridView1.Rows[row].Cells[3].Value = prevdate.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
-                TimeSpan length = prevdate.Subtract(periodStartDate);
-                if (length.TotalSeconds > 0d)
-                    dataGridView1.Rows[row].Cells["colPeriodLength"].Value = length.ToString();
-                dataGridView1.Rows[row].Cells[5].Value = prevoffset.ToString("X");
-                // Blank strings rather than null let button1 reject this row through its Length >
-                // 0 check instead of throwing.
-                dataGridView1.Rows[row + 1].Cells[2].Value = "";
-                dataGridView1.Rows[row + 1].Cells[4].Value = "";
                 this.Invoke(new Action(() =>
                 {
+                    dataGridView1.Rows[row].Cells[3].Value = prevdate.ToString("dd MM yyyy HH':'mm':'ss ", CultureInfo.CreateSpecificCulture("ru-RU"));
+                    TimeSpan length = prevdate.Subtract(periodStartDate);
+                    if (length.TotalSeconds > 0d)
+                        dataGridView1.Rows[row].Cells["colPeriodLength"].Value = length.ToString();
+                    dataGridView1.Rows[row].Cells[5].Value = prevoffset.ToString("X");
+                    // Blank strings rather than null let the buttons reject this row through their
+                    // Length > 0 check.
+                    dataGridView1.Rows[row + 1].Cells[2].Value = "";
+                    dataGridView1.Rows[row + 1].Cells[4].Value = "";
                     foreach (DataGridViewRow idRow in idRows.Values)
                         dataGridView1.Rows.Add(idRow);
                 }));
                 mbr.Close();
-                foreach (DataGridViewRow gridRow in dataGridView1.Rows)
+                this.Invoke(new Action(() =>
                 {
-                    comparemesinsec(gridRow);
-                }
+                    foreach (DataGridViewRow gridRow in dataGridView1.Rows)
+                    {
+                        comparemesinsec(gridRow);
+                    }
+                }));
             }
             catch (Exception ex)
             {
@@ -319,7 +325,7 @@ namespace CANcutter
             this.clsSettings.LoadSettings();
             idtimemess = Convert.ToUInt32(this.clsSettings.IDTimeMess) >> 3;
             copytime = DateTime.Now;
-            if (dataGridView1.SelectedCells.Count > 0 && dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells[4].Value.ToString().Length > 0)
+            if (dataGridView1.SelectedCells.Count > 0 && dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells[4].Value?.ToString().Length > 0)
             {
                 // The offsets were written with ToString("X"), so they are parsed as base 16.
                 offs = Convert.ToInt64(dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodOffsetS"].Value.ToString(), 16);
@@ -383,15 +389,18 @@ namespace CANcutter
         private void button2_Click(object sender, EventArgs e)
         {
             copytime = DateTime.Now;
-            offs = Convert.ToInt64(dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodOffsetS"].Value.ToString(), 16);
-            offe = Convert.ToInt64(dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodOffsetE"].Value.ToString(), 16);
-            string period = "От: " + dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodStart"].Value.ToString() + Environment.NewLine
-                + "До: " + dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodEnd"].Value.ToString() + Environment.NewLine;
-            // The size shown is in whole kilobytes, using integer division of the byte span.
-            if (System.Windows.MessageBox.Show("Итоговый размер файла будет равен " + ((offe - offs) / 1024L).ToString() + "KB" + Environment.NewLine + period + "Желаете продолжить?", "Подтвердите действие", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
+            if (dataGridView1.SelectedCells.Count > 0 && dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells[4].Value?.ToString().Length > 0)
             {
-                copytime = DateTime.Now;
-                makefile1();
+                offs = Convert.ToInt64(dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodOffsetS"].Value.ToString(), 16);
+                offe = Convert.ToInt64(dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodOffsetE"].Value.ToString(), 16);
+                string period = "От: " + dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodStart"].Value.ToString() + Environment.NewLine
+                    + "До: " + dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells["colPeriodEnd"].Value.ToString() + Environment.NewLine;
+                // The size shown is in whole kilobytes, using integer division of the byte span.
+                if (System.Windows.MessageBox.Show("Итоговый размер файла будет равен " + ((offe - offs) / 1024L).ToString() + "KB" + Environment.NewLine + period + "Желаете продолжить?", "Подтвердите действие", System.Windows.MessageBoxButton.OKCancel) == System.Windows.MessageBoxResult.OK)
+                {
+                    copytime = DateTime.Now;
+                    makefile1();
+                }
             }
         }
 
@@ -510,7 +519,7 @@ namespace CANcutter
                     writer.Write(this.clsCANFile.ByteToStr(buffer));
                     mbr.BaseStream.Position = position + chunk;
                 }
-                backgroundWorker1.ReportProgress((int)((float)(mbr.BaseStream.Position - offs) / (float)(offe - offs) * 10000f));
+                backgroundWorker1.ReportProgress(10000);
                 mbr.Close();
                 writer.Close();
             }
