@@ -85,7 +85,11 @@ namespace UserControlFun
                 long userAddress;
                 if (txtBoxAddressFrom.Text.Length > 0 && txtBoxAddressFrom.Visibility == Visibility.Visible)
                 {
-                    userAddress = long.Parse(txtBoxAddressFrom.Text, NumberStyles.HexNumber);
+                    if (!long.TryParse(txtBoxAddressFrom.Text, NumberStyles.HexNumber, null, out userAddress))
+                    {
+                        MessageBox.Show("Неверный адрес", "Ошибка");
+                        return;
+                    }
                     if (userAddress > filelength)
                     {
                         // A start beyond the file is moved to the last full record, 16 bytes
@@ -101,7 +105,11 @@ namespace UserControlFun
                 }
                 if (txtBoxAddressTo.Text.Length > 0 && txtBoxAddressTo.Visibility == Visibility.Visible)
                 {
-                    userAddress = long.Parse(txtBoxAddressTo.Text, NumberStyles.HexNumber);
+                    if (!long.TryParse(txtBoxAddressTo.Text, NumberStyles.HexNumber, null, out userAddress))
+                    {
+                        MessageBox.Show("Неверный адрес", "Ошибка");
+                        return;
+                    }
                     if (userAddress > filelength)
                     {
                         offe = filelength;
@@ -248,7 +256,7 @@ namespace UserControlFun
         {
             try
             {
-                long tmpscorlength = filelength - mpage; //здесь будет верхняя граница ползунка
+                long tmpscorlength = (filelength - mpage) / MIN_SOCK_CAN_PACKET * MIN_SOCK_CAN_PACKET; //здесь будет верхняя граница ползунка
                 if (tmpscorlength < 0)
                 {
                     tmpscorlength = 0;
@@ -259,8 +267,8 @@ namespace UserControlFun
                 arrtmp = mbr.ReadBytes(mpage);
                 callbackindexing();
 
-                // The tail block starts mpage bytes before the end. For files smaller than mpage
-                // this position is clamped to zero.
+                // The tail block starts mpage bytes before the end, rounded down to a record. For
+                // files smaller than mpage this position is clamped to zero.
                 mbr.BaseStream.Position = tmpscorlength;
                 // For a file shorter than mpage, ReadBytes returned fewer bytes. mpage is shrunk
                 // to match so that Read fits inside arrtmp.
@@ -292,7 +300,7 @@ namespace UserControlFun
             int tmpwhile = 0;
             while (tmpwhile <= arrtmp.Length)
             {
-                if (tmpwhile + 4 > arrtmp.Length)
+                if (tmpwhile + MIN_SOCK_CAN_PACKET > arrtmp.Length)
                 {
                     break;
                 }
@@ -619,7 +627,7 @@ namespace UserControlFun
 
             while (tmpi <= lengtharr)
             {
-                if (tmpi + 4 > arrtmp.Length) //проверяем на выход за границы массива
+                if (tmpi + MIN_SOCK_CAN_PACKET > arrtmp.Length) //проверяем на выход за границы массива
                 {
                     break;
                 }
@@ -963,9 +971,9 @@ namespace UserControlFun
             int i = 0;
             while (i <= arr.Length)
             {
-                // Stops when fewer than 15 bytes remain after i, so the CRC read stays inside the
-                // buffer.
-                if (i + MIN_SOCK_CAN_PACKET-1 > arr.Length)
+                // Stops when less than a whole record remains at i, so the CRC read stays inside
+                // the buffer.
+                if (i + MIN_SOCK_CAN_PACKET > arr.Length)
                 {
                     break;
                 }
@@ -992,9 +1000,9 @@ namespace UserControlFun
                     DLCerr_counter++;
 
                     
-                    // A one-second step, including the wrap from 59 to 0, counts as continuous.
-                    // Year 1 marks that no earlier time has been seen yet.
-                    if (prevUnixTime != dtDateTime && prevUnixTime.Year!= 1 && ((dtDateTime.Second - prevUnixTime.Second != -59) && (dtDateTime.Second - prevUnixTime.Second != 1)) )
+                    // A one-second step counts as continuous. Year 1 marks that no earlier time has
+                    // been seen yet.
+                    if (prevUnixTime != dtDateTime && prevUnixTime.Year!= 1 && dtDateTime.Subtract(prevUnixTime).TotalSeconds != 1)
                     {
                         mystr += prevStreamPos.ToString("X") + ": " + prevUnixTime.ToLongTimeString() + " " + prevUnixTime.ToLongDateString() + " — " + (mbr.BaseStream.Position - arr.Length + i).ToString("X") + ": " + dtDateTime.ToLongTimeString() + " " + dtDateTime.ToLongDateString() + " : "+ "Unix Time messages warning" + "\n";
                     }
@@ -1089,6 +1097,8 @@ namespace UserControlFun
             finally
             {
                 prevUnixTime = new DateTime();
+                CRC8_counter[0] = 0;
+                CRC8_counter[1] = 0;
                 MessageBox.Show("Подготовка .CAN файла завершена за " + System.DateTime.Now.Subtract(copytime).TotalSeconds + " секунд!", "Отличные новости");
             }
         }
@@ -1106,7 +1116,7 @@ namespace UserControlFun
             Array.Resize<byte>(ref newarr, arr.Length);
             while (i <= arr.Length)
             {
-                if (i + MIN_SOCK_CAN_PACKET - 1 > arr.Length)
+                if (i + MIN_SOCK_CAN_PACKET > arr.Length)
                 {
                     break;
                 }
