@@ -21,9 +21,8 @@ namespace UserControlFun
     public partial class Window1 : Window
     {
         /// <summary>
-        /// The size in bytes of one record in the log. Every scan loop steps by this value, and 16
-        /// is also written out literally in several offset calculations, so the two must stay
-        /// equal.
+        /// The size in bytes of one record in the log. Every scan loop and offset calculation
+        /// steps by this value.
         /// </summary>
         private const int MIN_SOCK_CAN_PACKET = 0x10;
         public Window1()
@@ -94,7 +93,7 @@ namespace UserControlFun
                     {
                         // A start beyond the file is moved to the last full record, 16 bytes
                         // before the end.
-                        offs = filelength - 16;
+                        offs = filelength - MIN_SOCK_CAN_PACKET;
                         txtBoxAddressFrom.Text = offs.ToString("X");
                     } 
                     else
@@ -777,7 +776,7 @@ namespace UserControlFun
                 mbr = new System.IO.BinaryReader(System.IO.File.Open(CANfilename, System.IO.FileMode.Open));
                 // The range is counted in 16-byte records, so every part except the last ends on a
                 // record boundary.
-                messcount = (offe - offs) / 16;
+                messcount = (offe - offs) / MIN_SOCK_CAN_PACKET;
                 blocksize = messcount / (comboBox.SelectedIndex + 1);
 
                 for (int blockpartindex = 0; blockpartindex <= comboBox.SelectedIndex; blockpartindex++)
@@ -819,11 +818,11 @@ namespace UserControlFun
                             // The part end is the start plus a whole number of records. For
                             // example, with offs=0, blocksize=1000 and the second part (index 1),
                             // it is 2*1000*16 = 32000.
-                            lookaheaded = offs + ((blockpartindex + 1) * blocksize * 16);
+                            lookaheaded = offs + ((blockpartindex + 1) * blocksize * MIN_SOCK_CAN_PACKET);
                         }                        
 
                         StreamWriter sw = new StreamWriter(newfilename, false);
-                        mbr.BaseStream.Position = offs + (blockpartindex * blocksize * 16);
+                        mbr.BaseStream.Position = offs + (blockpartindex * blocksize * MIN_SOCK_CAN_PACKET);
 
                         while (mbr.BaseStream.Position < lookaheaded)
                         {
@@ -861,13 +860,11 @@ namespace UserControlFun
 
         /// <summary>
         /// Converts one packed-BCD byte to its decimal value: the high nibble gives the tens and
-        /// the low nibble the units, so 0x59 gives 5*10+9 = 59. The divisor and modulus are
-        /// MIN_SOCK_CAN_PACKET, which is 16, so changing that constant would also change this
-        /// conversion.
+        /// the low nibble the units, so 0x59 gives 5*10+9 = 59.
         /// </summary>
         private byte hex_to_byte(byte hex)
         {
-            return Convert.ToByte(hex / MIN_SOCK_CAN_PACKET * 10 + (hex % MIN_SOCK_CAN_PACKET));
+            return Convert.ToByte(hex / 16 * 10 + (hex % 16));
         }
 
         /// <summary>
@@ -1127,7 +1124,7 @@ namespace UserControlFun
                 } else
                 {
                     CRC8_counter[1]++;
-                    Array.Resize<byte>(ref newarr, newarr.Length - 16);
+                    Array.Resize<byte>(ref newarr, newarr.Length - MIN_SOCK_CAN_PACKET);
                     i += MIN_SOCK_CAN_PACKET;
                     continue;
                 }        
@@ -1153,7 +1150,7 @@ namespace UserControlFun
 
                 if(!clsSettings.Cut[ObjID-1])
                 {
-                    Array.Resize<byte>(ref newarr, newarr.Length - 16);
+                    Array.Resize<byte>(ref newarr, newarr.Length - MIN_SOCK_CAN_PACKET);
 
                     i += MIN_SOCK_CAN_PACKET;
                     continue;
