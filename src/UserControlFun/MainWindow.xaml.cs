@@ -661,8 +661,7 @@ namespace UserControlFun
                     {
                         // Hour, minute or second values out of range make the constructor throw.
                         // The empty catch then skips that record.
-                        DateTime currentdate = new DateTime(2000 + year, mounth, day, hour, minute, second);
-                        datetmp = currentdate;
+                        datetmp = new DateTime(2000 + year, mounth, day, hour, minute, second);
 
                         if (datetmp == searchedate || searchedate < datetmp)
                         {
@@ -690,8 +689,7 @@ namespace UserControlFun
             long curposmbr = 0;
             long arrtmp1length = 4096;
             string tmpmystr = "";
-            byte[] arrtmp1 = new byte[0];
-            Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
+            byte[] arrtmp1 = new byte[arrtmp1length];
             mbr.Close(); //закроем блок потому что ниже будет создаваться новый
             //создание файла
             string tmpfilename = ASCfilename;
@@ -733,7 +731,7 @@ namespace UserControlFun
                     // The final read is shortened to the bytes that remain.
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
-                        arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        arrtmp1length = mbr.BaseStream.Length - mbr.BaseStream.Position;
                         Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
@@ -831,7 +829,7 @@ namespace UserControlFun
                             // at lookaheaded.
                             if (mbr.BaseStream.Position + arrtmp1length > lookaheaded)
                             {
-                                arrtmp1length = (Int64)lookaheaded - (Int64)mbr.BaseStream.Position;
+                                arrtmp1length = lookaheaded - mbr.BaseStream.Position;
                             }
                             mbr.BaseStream.Read(arrtmp1, 0, Convert.ToInt32(arrtmp1length));
                             
@@ -873,11 +871,9 @@ namespace UserControlFun
         /// </summary>
         private void CheckCRC()
         {
-            DateTime tmpdatetime;
             long curposmbr = 0;
             long arrtmp1length = 4096;
-            byte[] arrtmp1 = new byte[0];
-            Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
+            byte[] arrtmp1 = new byte[arrtmp1length];
             mbr.Close(); //закроем блок потому что ниже будет создаваться новый
             //создание файла
             string tmpfilename = CRCfilename;
@@ -887,14 +883,6 @@ namespace UserControlFun
                 {
                     File.Delete(tmpfilename);
                 }
-                tmpdatetime = new System.DateTime();
-
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
-                {
-                    tmpdatetime = DateTime.FromBinary(Convert.ToInt64(slider.Minimum));
-
-                }));
-
                 mbr = new System.IO.BinaryReader(System.IO.File.Open(CANfilename, System.IO.FileMode.Open));
                 StreamWriter sw = new System.IO.StreamWriter(tmpfilename, true);
                 // These lines reserve space at the start of the file. The final lines are written
@@ -913,7 +901,7 @@ namespace UserControlFun
 
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
-                        arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        arrtmp1length = mbr.BaseStream.Length - mbr.BaseStream.Position;
                         Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
@@ -1024,12 +1012,10 @@ namespace UserControlFun
         /// </summary>
         private void CutAllCAN()
         {
-            DateTime tmpdatetime;
             long curposmbr = 0;
             long arrtmp1length = 4096;
-            byte[] arrtmp1 = new byte[0];
+            byte[] arrtmp1 = new byte[arrtmp1length];
             int i = 0;
-            Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
             mbr.Close(); //закроем блок потому что ниже будет создаваться новый
 
             //создание файла
@@ -1051,14 +1037,6 @@ namespace UserControlFun
                 {
                     File.Delete(tmpfilename);
                 }
-                tmpdatetime = new System.DateTime();
-
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate ()
-                {
-                    tmpdatetime = DateTime.FromBinary(Convert.ToInt64(slider.Minimum));
-
-                }));
-
                 mbr = new System.IO.BinaryReader(System.IO.File.Open(CANfilename, System.IO.FileMode.Open));
                 FileStream newfile = new System.IO.FileStream(tmpfilename, FileMode.Create);
                 BinaryWriter bw = new System.IO.BinaryWriter(newfile);
@@ -1072,7 +1050,7 @@ namespace UserControlFun
 
                     if (mbr.BaseStream.Position + arrtmp1length > mbr.BaseStream.Length)
                     {
-                        arrtmp1length = (Int64)mbr.BaseStream.Length - (Int64)mbr.BaseStream.Position;
+                        arrtmp1length = mbr.BaseStream.Length - mbr.BaseStream.Position;
                         Array.Resize<byte>(ref arrtmp1, Convert.ToInt32(arrtmp1length));
                     }
 
@@ -1106,11 +1084,10 @@ namespace UserControlFun
         /// </summary>
         public byte[] WSByteToStr(byte[] arr)
         {
-            byte[] newarr = new byte[0];
+            byte[] newarr = new byte[arr.Length];
             int i = 0;
             int j = 0;
             bool extended = false;
-            Array.Resize<byte>(ref newarr, arr.Length);
             while (i <= arr.Length)
             {
                 if (i + MIN_SOCK_CAN_PACKET > arr.Length)
