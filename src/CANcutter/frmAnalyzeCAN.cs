@@ -107,9 +107,8 @@ namespace CANcutter
                 string direction;
                 uint header = BitConverter.ToUInt32(arrtmp, i);
                 ushort shortId = BitConverter.ToUInt16(arrtmp, i + 4);
-                uint id;
+                uint id = BitConverter.ToUInt32(arrtmp, i + 4);
                 bool extended = false;
-                id = BitConverter.ToUInt32(arrtmp, i + 4);
                 if ((id >> 29 & 1u) == 1u)
                     direction = "Tx";
                 else
@@ -465,8 +464,7 @@ namespace CANcutter
             // 4096 bytes is 256 records per call to ByteToStr.
             long chunk = 4096L;
             string line = "";
-            byte[] buffer = new byte[0];
-            Array.Resize(ref buffer, Convert.ToInt32(chunk));
+            byte[] buffer = new byte[chunk];
             mbr.Close();
             string[] startParts = dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells[2].Value.ToString().Split(new char[] { ' ' });
             string endTime = dataGridView1.Rows[dataGridView1.SelectedCells[0].RowIndex].Cells[3].Value.ToString().Split(new char[] { ' ' })[3];
@@ -479,8 +477,7 @@ namespace CANcutter
                 if (File.Exists(ascName))
                     File.Delete(ascName);
 
-                DateTime start;
-                start = default(DateTime);
+                DateTime start = default(DateTime);
                 // Days are added while the date is still in January, which has 31 days, so any day
                 // 1..31 fits. AddMonths then keeps that day, because the source date was valid for
                 // its month.
